@@ -18,7 +18,7 @@ namespace KAcSmovcBD.Tests
 
         static KAcSmovc Conectar(ServidorKactus servidor)
         {
-            KAcSmovc kactus = Conectar(servidor.Puerto, "ana", out int retorno, out _, out string txtError);
+            KAcSmovc kactus = Conectar(servidor.Puerto, "ana", out int retorno, out _, out _);
             Assert.Equal(0, retorno);
             return kactus;
         }
