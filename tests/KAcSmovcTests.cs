@@ -1,5 +1,8 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Text.RegularExpressions;
 
 using Xunit;
 
@@ -163,6 +166,32 @@ namespace KAcSmovcBD.Tests
             using ServidorKactus sinAna = new ServidorKactus(servidor.Puerto, "luis");
             COMException ex = Assert.Throws<COMException>(() => kactus.AS_GetRecords("EMPLEADOS", -1, out recsOut, 0, null, ref parametros, ref ownerData));
             Assert.Equal("El usuario ana no tiene acceso al servidor", ex.Message);
+        }
+
+        [Fact]
+        public void RespuestaPerdida_NoRepiteLaActualizacionNiLaSentencia()
+        {
+            using ServidorKactus servidor = new ServidorKactus("ana");
+            object ownerData = null;
+
+            PerderLaRespuesta(servidor, kactus => kactus.AS_ApplyUpdates("EMPLEADOS", new object[] { new object[] { 1, "Ana" } }, 0, out _, ref ownerData));
+            PerderLaRespuesta(servidor, kactus => kactus.EjecutarSQL(new object[] { "UPDATE T SET N = N + 1" }, out _, out _));
+
+            Assert.Single(Regex.Matches(servidor.Salida, "AS_ApplyUpdates "));
+            Assert.Single(Regex.Matches(servidor.Salida, "EjecutarSQL "));
+        }
+
+        static void PerderLaRespuesta(ServidorKactus servidor, Action<KAcSmovc> llamada)
+        {
+            using RedIntermedia red = new RedIntermedia(servidor.Puerto);
+            KAcSmovc kactus = Conectar(red.Puerto, "ana", out _, out _, out _);
+            // Wait two seconds for the lost reply, not the binding's minute.
+            IContextChannel canal = (IContextChannel)typeof(KAcSmovc).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kactus);
+            canal.OperationTimeout = TimeSpan.FromSeconds(2);
+            red.PerderRespuestas = true;
+
+            COMException ex = Assert.Throws<COMException>(() => llamada(kactus));
+            Assert.Contains("TimeoutException", ex.Message);
         }
 
         [Fact]

@@ -60,6 +60,7 @@ namespace KactusAppServer
     }
 
     // Mono sends a fault without RelatesTo, so the client never matches it to its call: send it as a reply.
+    // Mono also ignores AddressFilterMode.Any: take calls sent through another address, as behind a forwarded port.
     class FallasConRespuesta : IServiceBehavior, IErrorHandler
     {
         public void AddBindingParameters(ServiceDescription description, ServiceHostBase host, Collection<ServiceEndpoint> endpoints, BindingParameterCollection parameters)
@@ -71,6 +72,10 @@ namespace KactusAppServer
             foreach (ChannelDispatcher dispatcher in host.ChannelDispatchers)
             {
                 dispatcher.ErrorHandlers.Add(this);
+                foreach (EndpointDispatcher endpoint in dispatcher.Endpoints)
+                {
+                    endpoint.AddressFilter = new MatchAllMessageFilter();
+                }
             }
         }
 

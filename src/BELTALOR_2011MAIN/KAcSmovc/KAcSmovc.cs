@@ -66,15 +66,9 @@ namespace KAcSmovcBD
                 }
                 return odata;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex3)
             {
-                this.InicializaServer();
-                object odata = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (odata == null)
-                {
-                    return DBNull.Value;
-                }
-                return odata;
+                throw new COMException(ex3.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -528,18 +522,9 @@ namespace KAcSmovcBD
 
                 return l_retorno;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-
-                Object[] pData = (Object[])pDataIN;
-                Object[] data_out;
-
-                int l_retorno = com.EjecutarSQL(pData, out data_out, out pStError);
-
-                pDataOUT = data_out;
-
-                return l_retorno;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
