@@ -7,7 +7,7 @@ namespace KAcSmovcBD
     [Guid("0590A182-eee9-4f0a-9278-070ff5330bd5")]
     public interface IKAcSmovc
     {
-        void Set_Appserver(String valueA, String valueB);
+        void Set_Appserver(String pStServidor, String pStPuerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -21,7 +21,7 @@ namespace KAcSmovcBD
 
         private void InicializaServer()
         {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_servidor, this.g_puerto);
             if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
             {
                 throw new COMException(this.g_Txterror);
@@ -33,8 +33,8 @@ namespace KAcSmovcBD
         object g_data_out;
         String g_Txterror;
 
-        String g_valueA;
-        String g_valueB;
+        String g_servidor;
+        String g_puerto;
 
 
         #region Midas.IAppServer Members
@@ -270,12 +270,12 @@ namespace KAcSmovcBD
 
         #endregion
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String pStServidor, String pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
 
-            com = new ServiceWrapper<ServiceReference.IKAcSmovcWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKAcSmovcWCF>(pStServidor, pStPuerto).Channel;
         }
 
         public int ProgramLogin(object p_data_in,
