@@ -444,9 +444,7 @@ namespace KAcSmovcBD
             try
             {
                 Object[] pData = (Object[])pDataIN;
-                int data_out = com.GenerarRMT(pData);
-
-                return data_out;
+                return com.GenerarRMT(pData);
             }
             catch (FaultException ex)
             {
